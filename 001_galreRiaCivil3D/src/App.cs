@@ -28,6 +28,8 @@ namespace galreRia.Civil3D
             // from being attached twice.
             if (_pLogControl == null)
             {
+                Core.TryAuthorize();
+
                 Application.DocumentManager.DocumentBecameCurrent += DocumentManagerOnDocumentBecameCurrent;
 
                 _pLogControl = new PaletteSet("Publish to galreRia", State.GalreRiaDockablePaneId);

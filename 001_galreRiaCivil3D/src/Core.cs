@@ -89,7 +89,7 @@ namespace galreRia.Civil3D
                 return Result.Failed;
             }
 
-            if (State.Session.SelectedEntityScope != EntityScope.Public && State.Session.SelectedTeam == null)
+            if (State.Session.SelectedEntityScope != EntityScope.CompanyScope && State.Session.SelectedTeam == null)
             {
                 Application.ShowAlertDialog("Please select team.");
                 return Result.Failed;

@@ -10,7 +10,7 @@ namespace galreRia.Civil3D
         /// <summary>
         /// Base address for all API requests.
         /// </summary>
-        public static string ApiUrl => "https://external-api.portal.example";
+        public static string ApiUrl => Properties.Settings.Default.ApiUrl;
 
         public static string PortalUrl => "https://portal.example";
 

@@ -74,7 +74,7 @@ namespace galreRia.Civil3D.GalreRiaApi
                 form.Add(new StringContent(((int)scope).ToString()), name: "scope");
                 // The team slug is sent only for non-public scopes, matching the team check in
                 // Export.
-                if (scope != EntityScope.Public)
+                if (scope != EntityScope.CompanyScope)
                 {
                     form.Add(new StringContent(State.Session.SelectedTeam?.Slug), name: "teamSlug");
                 }

@@ -61,6 +61,7 @@ namespace galreRia.Civil3D.UI
 
         private void New_OnChecked(object sender, System.Windows.RoutedEventArgs e)
         {
+            Session.SelectedMode = Mode.CreateDataSource;
             UpdateIsDataSourceEnteredProperty();
             ClearExportResult();
         }
@@ -92,6 +93,7 @@ namespace galreRia.Civil3D.UI
 
         private void Exist_OnChecked(object sender, System.Windows.RoutedEventArgs e)
         {
+            Session.SelectedMode = Mode.UpdateDataSource;
             UpdateIsDataSourceEnteredProperty();
             ClearExportResult();
         }

@@ -377,7 +377,7 @@ namespace galreRia.Civil3D.GalreRiaApi.ViewModels
         private void OnExportResultChanged()
         {
             // Failed and cleared (null) results leave the list unchanged.
-            if (ExportResult != Result.Success)
+            if (ExportResult != Result.Succeeded)
             {
                 return;
             }
@@ -443,7 +443,7 @@ namespace galreRia.Civil3D.GalreRiaApi.ViewModels
             if (User?.IsTeam ?? false)
             {
                 // Team users get every scope except Company.
-                values = values.Except(new[] { EntityScope.Company });
+                values = values.Except(new[] { EntityScope.CompanyScope });
             }
 
             foreach (var value in values)
