@@ -78,8 +78,8 @@ namespace galreRia.Navisworks
             }
 
             // Team scope needs a team, because ExportModel sends a teamSlug for every scope except
-            // Personal.
-            if (State.Session.SelectedEntityScope != EntityScope.Personal && State.Session.SelectedTeam == null)
+            // CompanyScope.
+            if (State.Session.SelectedEntityScope != EntityScope.CompanyScope && State.Session.SelectedTeam == null)
             {
                 MessageBox.Show("Please select team.");
                 return Result.Failed;

@@ -13,6 +13,7 @@ namespace galreRia.Navisworks
         {
             // The pane starts hidden; App.Execute toggles it on.
             Visible = false;
+            Core.TryAuthorize();
             var galreriaPage = new GalreRiaPage();
             // The WPF page is hosted in an ElementHost because the dock pane must return a
             // WinForms Control.

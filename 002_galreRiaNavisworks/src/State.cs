@@ -5,7 +5,7 @@ namespace galreRia.Navisworks
 {
     static internal class State
     {
-        public static string ApiUrl => "https://external-api.geoportal.example";
+        public static string ApiUrl => Properties.Settings.Default.ApiUrl;
 
         public static string PortalUrl => "https://geoportal.example";
 

@@ -63,7 +63,7 @@ namespace galreRia.Navisworks.GalreRiaApi
             var entityScope = State.Session.SelectedEntityScope;
             content.Add(new StringContent(((int)entityScope).ToString()), "scope");
 
-            if (entityScope != EntityScope.Personal)
+            if (entityScope != EntityScope.CompanyScope)
             {
                 content.Add(new StringContent(State.Session.SelectedTeam?.Slug), "teamSlug");
             }

@@ -320,7 +320,7 @@ namespace galreRia.Navisworks.GalreRiaApi.ViewModels
         }
 
         /// <summary>
-        /// Team users cannot choose Personal. Defaulting to the first remaining value keeps
+        /// Team users cannot choose CompanyScope. Defaulting to the first remaining value keeps
         /// SelectedEntityScope within the list.
         /// </summary>
         private void UpdateEntityScopeValues()
@@ -330,7 +330,7 @@ namespace galreRia.Navisworks.GalreRiaApi.ViewModels
             var values = (EntityScope[])System.Enum.GetValues(typeof(EntityScope));
             if (User?.IsTeam ?? false)
             {
-                values = values.Except(new[] { EntityScope.Personal }).ToArray();
+                values = values.Except(new[] { EntityScope.CompanyScope }).ToArray();
             }
 
             foreach (var item in values)

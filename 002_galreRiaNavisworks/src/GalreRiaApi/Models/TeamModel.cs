@@ -1,0 +1,17 @@
+using System.Runtime.Serialization;
+
+namespace galreRia.Navisworks.GalreRiaApi.Models
+{
+    /// <summary>
+    /// A team the user can export under. Name is what the team selector shows.
+    /// </summary>
+    [DataContract]
+    public class TeamModel
+    {
+        [DataMember]
+        public string Slug { get; set; }
+
+        [DataMember]
+        public string Name { get; set; }
+    }
+}
