@@ -7,7 +7,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using galreRia.Revit.GalreRiaApi;
 using galreRia.Revit.GalreRiaApi.Models;
-using Properties = galreRia.Revit.Properties.Settings;
 
 namespace galreRia.Revit
 {
@@ -25,7 +24,7 @@ namespace galreRia.Revit
         /// </summary>
         public static void TryAuthorize(string token = null)
         {
-            token = token ?? Properties.Default["Token"] as string;
+            token = token ?? Properties.Settings.Default["Token"] as string;
 
             if (string.IsNullOrEmpty(token)) return;
 
@@ -41,8 +40,8 @@ namespace galreRia.Revit
                 State.Session.User = user;
                 State.Session.UpdateDataSources(sourcesModel.Slugs);
 
-                Properties.Default["Token"] = token;
-                Properties.Default.Save();
+                Properties.Settings.Default["Token"] = token;
+                Properties.Settings.Default.Save();
 
                 State.Session.IsAuthorized = true;
             }
@@ -56,8 +55,8 @@ namespace galreRia.Revit
         {
             State.Session.ClearSession();
 
-            Properties.Default["Token"] = "";
-            Properties.Default.Save();
+            Properties.Settings.Default["Token"] = "";
+            Properties.Settings.Default.Save();
         }
 
         /// <summary>
@@ -86,7 +85,7 @@ namespace galreRia.Revit
                 }
             }
 
-            if (State.Session.SelectedEntityScope != EntityScope.NoTeam && State.Session.SelectedTeam == null)
+            if (State.Session.SelectedEntityScope != EntityScope.CompanyScope && State.Session.SelectedTeam == null)
             {
                 TaskDialog.Show("Team must be set for selected visibility.",
                     "Please select team.");

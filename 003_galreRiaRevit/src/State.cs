@@ -9,7 +9,7 @@ namespace galreRia.Revit
     /// </summary>
     static class State
     {
-        public static string ApiUrl => "https://external-api.mapsite.example";
+        public static string ApiUrl => Properties.Settings.Default.ApiUrl;
 
         public static string PortalUrl => "https://portal.mapsite.example";
 

@@ -77,7 +77,7 @@ namespace galreRia.Revit.GalreRiaApi
                     formDataContent.Add(new StringContent(((int)visibility).ToString()), "scope");
 
                     // Only team scopes send a team slug.
-                    if (visibility != EntityScope.NoTeam)
+                    if (visibility != EntityScope.CompanyScope)
                     {
                         formDataContent.Add(new StringContent(State.Session.SelectedTeam?.Slug), "teamSlug");
                     }

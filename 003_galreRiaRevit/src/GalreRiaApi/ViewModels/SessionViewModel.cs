@@ -344,7 +344,7 @@ namespace galreRia.Revit.GalreRiaApi.ViewModels
         }
 
         /// <summary>
-        /// Team users cannot choose NoTeam. The first remaining scope becomes the default.
+        /// Team users cannot choose CompanyScope. The first remaining scope becomes the default.
         /// </summary>
         private void UpdateEntityScopeValues()
         {
@@ -354,7 +354,7 @@ namespace galreRia.Revit.GalreRiaApi.ViewModels
 
             if (User?.IsTeam ?? false)
             {
-                scopes = scopes.Except(new []{ EntityScope.NoTeam }).ToArray();
+                scopes = scopes.Except(new []{ EntityScope.CompanyScope }).ToArray();
             }
 
             foreach (var scope in scopes)

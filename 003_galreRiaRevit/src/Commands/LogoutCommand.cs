@@ -1,0 +1,15 @@
+using System;
+
+namespace galreRia.Revit.Commands
+{
+    public class LogoutCommand : BaseCommand
+    {
+        /// <summary>
+        /// Adds no behaviour. The execute and optional canExecute delegates go straight to
+        /// BaseCommand.
+        /// </summary>
+        public LogoutCommand(Action<object> execute, Func<object, bool> canExecute = null) : base(execute, canExecute)
+        {
+        }
+    }
+}
