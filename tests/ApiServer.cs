@@ -39,12 +39,8 @@ namespace galreRia.Tests
             Url = $"http://127.0.0.1:{port}";
 
             var dll = typeof(ApiServer).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "ApiServer").Value;
-            var server = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {Url} --Uploads \"{Uploads}\"")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            });
+            var server = Process.Start(new ProcessStartInfo("dotnet",
+                $"\"{dll}\" --urls {Url} --Uploads \"{Uploads}\" --Logging:LogLevel:Default=Warning") { UseShellExecute = false });
             AppDomain.CurrentDomain.ProcessExit += (s, e) => server.Kill();
 
             for (var i = 0; i < 300; i++)
