@@ -17,20 +17,36 @@ using Xunit;
 
 namespace galreRia.Tests
 {
+    [CollectionDefinition("Civil3D")]
+    public class Civil3DCollection : ICollectionFixture<ApiServer>
+    {
+    }
+
+    [CollectionDefinition("Navisworks")]
+    public class NavisworksCollection : ICollectionFixture<ApiServer>
+    {
+    }
+
+    [CollectionDefinition("Revit")]
+    public class RevitCollection : ICollectionFixture<ApiServer>
+    {
+    }
+
     /// <summary>
-    /// Starts the stand-in API server once, on a free 127.0.0.1 port, with its uploads in a new
-    /// temp folder, and reads back what it stores.
+    /// Starts the stand-in API server for one part's tests, on a free 127.0.0.1 port, with its
+    /// uploads in a new temp folder, reads back what it stores and stops it after them.
     /// </summary>
-    public static class ApiServer
+    public sealed class ApiServer : IDisposable
     {
         public const string CompanyToken = "company-token";
         public const string TeamToken = "team-token";
 
-        public static readonly string Url;
-        public static readonly string Uploads = Path.Combine(Path.GetTempPath(), "galreRia-uploads-" + Guid.NewGuid().ToString("N"));
+        public readonly string Url;
+        private readonly string _uploads = Path.Combine(Path.GetTempPath(), "galreRia-uploads-" + Guid.NewGuid().ToString("N"));
+        private readonly Process _server;
         private static readonly HttpClient Client = new HttpClient();
 
-        static ApiServer()
+        public ApiServer()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -39,9 +55,8 @@ namespace galreRia.Tests
             Url = $"http://127.0.0.1:{port}";
 
             var dll = typeof(ApiServer).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "ApiServer").Value;
-            var server = Process.Start(new ProcessStartInfo("dotnet",
-                $"\"{dll}\" --urls {Url} --Uploads \"{Uploads}\" --Logging:LogLevel:Default=Warning") { UseShellExecute = false });
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => server.Kill();
+            _server = Process.Start(new ProcessStartInfo("dotnet",
+                $"\"{dll}\" --urls {Url} --Uploads \"{_uploads}\" --Logging:LogLevel:Default=Warning") { UseShellExecute = false });
 
             for (var i = 0; i < 300; i++)
             {
@@ -59,8 +74,15 @@ namespace galreRia.Tests
             throw new InvalidOperationException("The stand-in API server did not start.");
         }
 
+        public void Dispose()
+        {
+            _server.Kill();
+            _server.WaitForExit();
+            if (Directory.Exists(_uploads)) Directory.Delete(_uploads, true);
+        }
+
         /// <summary>The sources the server lists for the token's company, scope included.</summary>
-        public static ListedSource[] Sources(string part, string token)
+        public ListedSource[] Sources(string part, string token)
         {
             var request = new HttpRequestMessage(HttpMethod.Get, $"{Url}/api/{part}/sources");
             request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
@@ -71,9 +93,9 @@ namespace galreRia.Tests
         }
 
         /// <summary>The lines of the one model file inside the zip last uploaded to the source.</summary>
-        public static string[] UploadedModel(string slug, out string modelName)
+        public string[] UploadedModel(string slug, out string modelName)
         {
-            using (var zip = ZipFile.OpenRead(Path.Combine(Uploads, "acme", slug, "model.zip")))
+            using (var zip = ZipFile.OpenRead(Path.Combine(_uploads, "acme", slug, "model.zip")))
             using (var reader = new StreamReader(zip.Entries.Single().Open()))
             {
                 modelName = zip.Entries.Single().Name;

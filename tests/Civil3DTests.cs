@@ -20,9 +20,12 @@ namespace galreRia.Tests
         private static readonly ApplicationSettingsBase Settings = (ApplicationSettingsBase)typeof(Core).Assembly
             .GetType("galreRia.Civil3D.Properties.Settings").GetProperty("Default").GetValue(null);
 
-        public Civil3DTests()
+        private readonly ApiServer _server;
+
+        public Civil3DTests(ApiServer server)
         {
-            Settings["ApiUrl"] = ApiServer.Url;
+            _server = server;
+            Settings["ApiUrl"] = server.Url;
             Session.LogoutCommand.Execute(null);
         }
 
@@ -91,13 +94,13 @@ namespace galreRia.Tests
 
             Assert.Equal(Result.Succeeded, Session.ExportResult);
             Assert.Contains(Session.DataSources, d => d.Slug == "civil-whole");
-            var listed = ApiServer.Sources("civil", ApiServer.CompanyToken).Single(s => s.Slug == "civil-whole");
+            var listed = _server.Sources("civil", ApiServer.CompanyToken).Single(s => s.Slug == "civil-whole");
             Assert.Equal(25832, listed.Crs);
             Assert.Equal((int)VerticalDatum.Navd88, listed.Datum);
             Assert.False(listed.IsLocalCrs);
             Assert.Equal((int)DataSourceType.NativeBim, listed.DataSourceType);
             Assert.Equal((int)EntityScope.CompanyScope, listed.Scope);
-            Assert.Equal(ids.Select(i => i.ToString()), ApiServer.UploadedModel("civil-whole", out var modelName));
+            Assert.Equal(ids.Select(i => i.ToString()), _server.UploadedModel("civil-whole", out var modelName));
             Assert.EndsWith("_" + doc.Name, modelName);
         }
 
@@ -117,7 +120,7 @@ namespace galreRia.Tests
             Session.ExportActiveViewCommand.Execute(null);
 
             Assert.Equal(Result.Succeeded, Session.ExportResult);
-            Assert.Equal(new[] { selected.ToString() }, ApiServer.UploadedModel("civil-selection", out _));
+            Assert.Equal(new[] { selected.ToString() }, _server.UploadedModel("civil-selection", out _));
         }
 
         [Fact]

@@ -22,9 +22,12 @@ namespace galreRia.Tests
         private static readonly ApplicationSettingsBase Settings = (ApplicationSettingsBase)typeof(Core).Assembly
             .GetType("galreRia.Navisworks.Properties.Settings").GetProperty("Default").GetValue(null);
 
-        public NavisworksTests()
+        private readonly ApiServer _server;
+
+        public NavisworksTests(ApiServer server)
         {
-            Settings["ApiUrl"] = ApiServer.Url;
+            _server = server;
+            Settings["ApiUrl"] = server.Url;
             Session.LogoutCommand.Execute(null);
         }
 
@@ -93,7 +96,7 @@ namespace galreRia.Tests
             Session.Epsg = 27700;
             Session.SelectedVerticalDatum = VerticalDatum.Odn;
             GalreRiaApiClient.ExportModel(ApiServer.TeamToken, zip, "nw-team", "Plant.nwd");
-            var team = ApiServer.Sources("navisworks", ApiServer.TeamToken).Single(s => s.Slug == "nw-team");
+            var team = _server.Sources("navisworks", ApiServer.TeamToken).Single(s => s.Slug == "nw-team");
             Assert.Equal(27700, team.Crs);
             Assert.Equal((int)VerticalDatum.Odn, team.Datum);
             Assert.False(team.IsLocalCrs);
@@ -103,11 +106,11 @@ namespace galreRia.Tests
             Session.IsLocalCrs = true;
             Session.SelectedEntityScope = EntityScope.CompanyScope;
             GalreRiaApiClient.ExportModel(ApiServer.TeamToken, zip, "nw-company", "Plant.nwd");
-            var company = ApiServer.Sources("navisworks", ApiServer.TeamToken).Single(s => s.Slug == "nw-company");
+            var company = _server.Sources("navisworks", ApiServer.TeamToken).Single(s => s.Slug == "nw-company");
             Assert.Equal(4326, company.Crs);
             Assert.True(company.IsLocalCrs);
             Assert.Null(company.TeamSlug);
-            Assert.Equal(new[] { "Plant.nwc" }, ApiServer.UploadedModel("nw-company", out _));
+            Assert.Equal(new[] { "Plant.nwc" }, _server.UploadedModel("nw-company", out _));
 
             Session.SelectedEntityScope = EntityScope.TeamPublicScope;
             Session.SelectedTeam = new TeamModel { Slug = "ghost" };

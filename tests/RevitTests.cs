@@ -20,9 +20,12 @@ namespace galreRia.Tests
         private static readonly ApplicationSettingsBase Settings = (ApplicationSettingsBase)typeof(Core).Assembly
             .GetType("galreRia.Revit.Properties.Settings").GetProperty("Default").GetValue(null);
 
-        public RevitTests()
+        private readonly ApiServer _server;
+
+        public RevitTests(ApiServer server)
         {
-            Settings["ApiUrl"] = ApiServer.Url;
+            _server = server;
+            Settings["ApiUrl"] = server.Url;
             Session.LogoutCommand.Execute(null);
         }
 
@@ -90,12 +93,12 @@ namespace galreRia.Tests
 
             Assert.Equal(Result.Succeeded, Session.ExportResult);
             Assert.Contains(Session.DataSources, d => d.Slug == "revit-whole");
-            var listed = ApiServer.Sources("revit", ApiServer.CompanyToken).Single(s => s.Slug == "revit-whole");
+            var listed = _server.Sources("revit", ApiServer.CompanyToken).Single(s => s.Slug == "revit-whole");
             Assert.Equal(3857, listed.Crs);
             Assert.Equal((int)VerticalDatum.Nn2000, listed.Datum);
             Assert.False(listed.IsLocalCrs);
             Assert.Equal((int)EntityScope.CompanyScope, listed.Scope);
-            Assert.Equal(new[] { "Wall", "Door", "Roof" }, ApiServer.UploadedModel("revit-whole", out var modelName));
+            Assert.Equal(new[] { "Wall", "Door", "Roof" }, _server.UploadedModel("revit-whole", out var modelName));
             Assert.EndsWith(".ifc", modelName);
         }
 
@@ -107,7 +110,7 @@ namespace galreRia.Tests
             Session.ExportActiveViewCommand.Execute(null);
 
             Assert.Equal(Result.Succeeded, Session.ExportResult);
-            Assert.Equal(new[] { "Wall", "Door" }, ApiServer.UploadedModel("revit-plan", out _));
+            Assert.Equal(new[] { "Wall", "Door" }, _server.UploadedModel("revit-plan", out _));
         }
 
         [Fact]
@@ -133,7 +136,7 @@ namespace galreRia.Tests
             Session.NewSourceName = "SITE_bim";
             Session.ExportWholeModelCommand.Execute(null);
             Assert.Equal(Result.Failed, Session.ExportResult);
-            Assert.DoesNotContain(ApiServer.Sources("revit", ApiServer.CompanyToken), s => s.Slug == "revit-rules");
+            Assert.DoesNotContain(_server.Sources("revit", ApiServer.CompanyToken), s => s.Slug == "revit-rules");
 
             SignIn(ApiServer.TeamToken);
             Session.NewSourceName = "Revit Refused";
