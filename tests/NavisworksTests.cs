@@ -4,7 +4,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net.Http;
 using Autodesk.Navisworks.Api;
-using Autodesk.Navisworks.Api.Plugins;
 using galreRia.Navisworks;
 using galreRia.Navisworks.GalreRiaApi;
 using galreRia.Navisworks.GalreRiaApi.Models;
