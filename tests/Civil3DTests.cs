@@ -2,6 +2,7 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.DatabaseServices;
 using galreRia.Civil3D;
 using galreRia.Civil3D.GalreRiaApi.Models;
 using Xunit;
@@ -102,6 +103,15 @@ namespace galreRia.Tests
             Assert.Equal((int)EntityScope.CompanyScope, listed.Scope);
             Assert.Equal(ids.Select(i => i.ToString()), _server.UploadedModel("civil-whole", out var modelName));
             Assert.EndsWith("_" + doc.Name, modelName);
+
+            Session.NewSourceName = "Civil Whole Again";
+            Session.ExportWholeModelCommand.Execute(null);
+            Assert.Contains(Session.DataSources, d => d.Slug == "civil-whole-again");
+
+            Ready("CivilEmpty", "Civil Empty");
+            Session.ExportWholeModelCommand.Execute(null);
+            Assert.Equal(Result.Succeeded, Session.ExportResult);
+            Assert.Empty(_server.UploadedModel("civil-empty", out _));
         }
 
         [Fact]
@@ -121,6 +131,14 @@ namespace galreRia.Tests
 
             Assert.Equal(Result.Succeeded, Session.ExportResult);
             Assert.Equal(new[] { selected.ToString() }, _server.UploadedModel("civil-selection", out _));
+
+            // A name too long for the file system makes saving the selection fail.
+            doc = Ready(new string('x', 300), "Civil Unsaved");
+            doc.Editor.SetImpliedSelection(new[] { doc.Database.Add() });
+            HostApplicationServices.WorkingDatabase = doc.Database;
+            Session.ExportActiveViewCommand.Execute(null);
+            Assert.Equal(Result.Failed, Session.ExportResult);
+            Assert.Same(doc.Database, HostApplicationServices.WorkingDatabase);
         }
 
         [Fact]

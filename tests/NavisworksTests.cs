@@ -153,6 +153,9 @@ namespace galreRia.Tests
             session.ExportResult = Result.Succeeded;
             var added = session.DataSources.Single(d => d.Slug == "new-plant");
             Assert.Equal(25832, added.Crs);
+            session.NewSourceName = "Second Plant";
+            session.ExportResult = Result.Succeeded;
+            Assert.Contains(session.DataSources, d => d.Slug == "second-plant");
 
             Assert.Equal("my-site-2", Core.BuildDataSourceSlug("My_Site 2!"));
         }

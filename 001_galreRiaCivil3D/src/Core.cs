@@ -150,7 +150,7 @@ namespace galreRia.Civil3D
             }
 
             // Compression or upload failures only return Failed here; any server message is left
-            // in the session error message.
+            // in the session error message. The temp file is deleted either way.
             try
             {
                 // 2. Compress
@@ -163,6 +163,10 @@ namespace galreRia.Civil3D
             {
                 return Result.Failed;
             }
+            finally
+            {
+                File.Delete(_exportTempPath);
+            }
 
             return Result.Succeeded;
         }
@@ -174,7 +178,8 @@ namespace galreRia.Civil3D
 
             // SelectImplied is called again here, so the selection must still be in place after
             // the check in Export.
-            var objectArray = (onlySelected ? ed.SelectImplied() : ed.SelectAll()).Value.GetObjectIds();
+            // An empty drawing selects nothing and gives no value, so no ids.
+            var objectArray = (onlySelected ? ed.SelectImplied() : ed.SelectAll()).Value?.GetObjectIds() ?? Array.Empty<ObjectId>();
 
             var objs = new ObjectIdCollection();
             foreach (var id in objectArray)
@@ -210,12 +215,18 @@ namespace galreRia.Civil3D
 
                                 var view = doc.Editor.GetCurrentView();
                                 // SaveAs runs with the new database as working database; the
-                                // original is restored right after so later commands act on the
-                                // open drawing.
+                                // original is restored right after, even when saving fails, so
+                                // later commands act on the open drawing.
                                 HostApplicationServices.WorkingDatabase = db;
-                                Application.SetSystemVariable("GRIDMODE", 1);
-                                db.SaveAs(_exportTempPath, curDb.OriginalFileVersion);
-                                HostApplicationServices.WorkingDatabase = curDb;
+                                try
+                                {
+                                    Application.SetSystemVariable("GRIDMODE", 1);
+                                    db.SaveAs(_exportTempPath, curDb.OriginalFileVersion);
+                                }
+                                finally
+                                {
+                                    HostApplicationServices.WorkingDatabase = curDb;
+                                }
 
                                 // The view taken before the switch is restored and the display
                                 // regenerated after the working database changes back.

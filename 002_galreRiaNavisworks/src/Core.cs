@@ -109,7 +109,8 @@ namespace galreRia.Navisworks
                 return exportResult;
 
             // Compression and upload failures are swallowed here and reported only as Failed; the
-            // server's message reaches the UI through Session.ErrorMessage.
+            // server's message reaches the UI through Session.ErrorMessage. The temp file is
+            // deleted either way.
             try
             {
                 CompressFile();
@@ -118,6 +119,10 @@ namespace galreRia.Navisworks
             catch
             {
                 return Result.Failed;
+            }
+            finally
+            {
+                File.Delete(_exportTempPath);
             }
 
             return Result.Succeeded;
@@ -143,7 +148,7 @@ namespace galreRia.Navisworks
                     {
                         // For a selection export, the selected items are copied into a separate
                         // document, so the user's document is not changed.
-                        DocumentControl newDocument = new();
+                        using DocumentControl newDocument = new();
                         newDocument.Document.Models.CreateCollection().CopyFrom(doc.CurrentSelection.SelectedItems);
                         newDocument.Document.SaveFile(_exportTempPath);
                         newDocument.Document.CloseFileHandles();

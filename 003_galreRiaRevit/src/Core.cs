@@ -108,12 +108,19 @@ namespace galreRia.Revit
             }
 
             // These three steps share _exportTempPath and must stay in this order. Each step reads
-            // the path the previous step set.
+            // the path the previous step set. The temp file is deleted whether or not they succeed.
             ExportToIfc(doc, elementId);
 
-            CompressFile();
+            try
+            {
+                CompressFile();
 
-            SendToGalreRia(doc, sourceSlug);
+                SendToGalreRia(doc, sourceSlug);
+            }
+            finally
+            {
+                File.Delete(_exportTempPath);
+            }
 
             // After a successful upload, a newly created source is added to the local list so the
             // next export finds it as existing.

@@ -78,8 +78,8 @@ namespace galreRia.Revit.UI
             switch (Session.SelectedMode)
             {
                 case Mode.CreateDataSource:
-                    // Checks the box text, not the filtered NewSourceName.
-                    Session.IsDataSourceEntered = NewDataSourceName.Text.Length > 0;
+                    // Checks the filtered NewSourceName, not the box text.
+                    Session.IsDataSourceEntered = !string.IsNullOrEmpty(Session.NewSourceName);
                     // Fills the part of the success banner between the slug and the link.
                     SuccessResultDynamicPart.Text = "was created. Use this";
                     break;

@@ -205,7 +205,12 @@ namespace galreRia.Civil3D.GalreRiaApi.ViewModels
         public Result? ExportResult
         {
             get => _exportResult;
-            set => SetField(ref _exportResult, value);
+            // Raised even for an equal value, so each successful export can add its source.
+            set
+            {
+                _exportResult = value;
+                OnPropertyChanged();
+            }
         }
 
         public string ErrorMessage
@@ -294,7 +299,7 @@ namespace galreRia.Civil3D.GalreRiaApi.ViewModels
                     DataSourceSlug = ExistingSourceSlug;
                     DataSourceLink = State.PortalUrl + "/sources/" + User?.CompanySlug + "/" + DataSourceSlug +
                                      "/config";
-                    IsDataSourceEntered = true;
+                    IsDataSourceEntered = !string.IsNullOrEmpty(ExistingSourceSlug);
                 }
                     break;
                 case nameof(SelectedSource):

@@ -137,7 +137,12 @@ namespace galreRia.Navisworks.GalreRiaApi.ViewModels
         public Models.Result? ExportResult
         {
             get => _exportResult;
-            set => SetField(ref _exportResult, value);
+            // Raised even for an equal value, so each successful export can add its source.
+            set
+            {
+                _exportResult = value;
+                OnPropertyChanged();
+            }
         }
 
         public string ErrorMessage
@@ -205,7 +210,7 @@ namespace galreRia.Navisworks.GalreRiaApi.ViewModels
                     State.Session.ExistingSourceSlug = ExistingSourceSlug;
                     DataSourceSlug = ExistingSourceSlug;
                     DataSourceLink = $"{State.PortalUrl}/sources/{User?.CompanySlug}/{DataSourceSlug}/config";
-                    IsDataSourceEntered = true;
+                    IsDataSourceEntered = !string.IsNullOrEmpty(ExistingSourceSlug);
                     break;
 
                 case nameof(SelectedSource):

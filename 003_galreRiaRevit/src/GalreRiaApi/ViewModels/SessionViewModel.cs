@@ -269,7 +269,7 @@ namespace galreRia.Revit.GalreRiaApi.ViewModels
                     State.Session.ExistingSourceSlug = ExistingSourceSlug;
                     DataSourceSlug = ExistingSourceSlug;
                     DataSourceLink = State.PortalUrl + "/sources/" + User?.CompanySlug + "/" + DataSourceSlug + "/config";
-                    IsDataSourceEntered = true;
+                    IsDataSourceEntered = !string.IsNullOrEmpty(ExistingSourceSlug);
                     break;
 
                 case nameof(SelectedSource):
