@@ -15,7 +15,7 @@ namespace galreRia.Civil3D
         /// Created once on the first VGISINIT call and kept for the session, so later calls only
         /// toggle its visibility.
         /// </summary>
-        private static PaletteSet _pLogControl;
+        private static PaletteSet _paletteSet;
 
         /// <summary>
         /// Session flag lets the command run without a document lock and outside any single
@@ -26,17 +26,17 @@ namespace galreRia.Civil3D
         {
             // Subscribing and building the palette only on the first call keeps the event handler
             // from being attached twice.
-            if (_pLogControl == null)
+            if (_paletteSet == null)
             {
                 Core.TryAuthorize();
 
                 Application.DocumentManager.DocumentBecameCurrent += DocumentManagerOnDocumentBecameCurrent;
 
-                _pLogControl = new PaletteSet("Publish to galreRia", State.GalreRiaDockablePaneId);
-                _pLogControl.MinimumSize = new Size(350, 800);
-                _pLogControl.DockEnabled = DockSides.Left | DockSides.Right;
-                _pLogControl.Dock = DockSides.Right;
-                _pLogControl.Style = PaletteSetStyles.Snappable | PaletteSetStyles.ShowPropertiesMenu | PaletteSetStyles.ShowAutoHideButton | PaletteSetStyles.ShowCloseButton;
+                _paletteSet = new PaletteSet("Publish to galreRia", State.GalreRiaDockablePaneId);
+                _paletteSet.MinimumSize = new Size(350, 800);
+                _paletteSet.DockEnabled = DockSides.Left | DockSides.Right;
+                _paletteSet.Dock = DockSides.Right;
+                _paletteSet.Style = PaletteSetStyles.Snappable | PaletteSetStyles.ShowPropertiesMenu | PaletteSetStyles.ShowAutoHideButton | PaletteSetStyles.ShowCloseButton;
 
                 var elmHost = new System.Windows.Forms.Integration.ElementHost();
 
@@ -44,14 +44,14 @@ namespace galreRia.Civil3D
                 elmHost.Dock = System.Windows.Forms.DockStyle.Fill;
                 elmHost.Anchor = System.Windows.Forms.AnchorStyles.Right;
 
-                elmHost.Child = new GalreRiaPage(); ;
+                elmHost.Child = new GalreRiaPage();
 
-                _pLogControl.Add("galreRiaPage", elmHost);
+                _paletteSet.Add("galreRiaPage", elmHost);
             }
 
-            _pLogControl.KeepFocus = true;
+            _paletteSet.KeepFocus = true;
             // Each call flips visibility, so running the command again hides an open panel.
-            _pLogControl.Visible = !_pLogControl.Visible;
+            _paletteSet.Visible = !_paletteSet.Visible;
 
         }
 

@@ -138,15 +138,15 @@ namespace galreRia.Civil3D
             // before writing any file.
             if (onlySelected && doc.Editor.SelectImplied().Status != PromptStatus.OK)
             {
-                Application.ShowAlertDialog($"Number of selected objects: 0. Select objects before press the export button.");
+                Application.ShowAlertDialog("Number of selected objects: 0. Select objects before press the export button.");
                 return Result.Failed;
             }
 
             // 1. Export
-            var exportToIfcResult = ExportToIfc(doc, onlySelected);
-            if (exportToIfcResult != Result.Succeeded)
+            var exportToDwgResult = ExportToDwg(doc, onlySelected);
+            if (exportToDwgResult != Result.Succeeded)
             {
-                return exportToIfcResult;
+                return exportToDwgResult;
             }
 
             // Compression or upload failures only return Failed here; any server message is left
@@ -171,7 +171,7 @@ namespace galreRia.Civil3D
             return Result.Succeeded;
         }
 
-        private static Result ExportToIfc(Document doc, bool onlySelected = false)
+        private static Result ExportToDwg(Document doc, bool onlySelected = false)
         {
             var curDb = doc.Database;
             var ed = doc.Editor;

@@ -39,9 +39,7 @@ namespace galreRia.Civil3D.GalreRiaApi
             var requestResult = _client.GetAsync(State.ApiUrl + "/api/civil/sources").GetAwaiter().GetResult();
             requestResult.EnsureSuccessStatusCode();
 
-            var model = _dataSourceListSerializer.ReadObject(requestResult.Content.ReadAsStreamAsync().GetAwaiter().GetResult());
-
-            return model as DataSourcesListModel;
+            return _dataSourceListSerializer.ReadObject(requestResult.Content.ReadAsStreamAsync().GetAwaiter().GetResult()) as DataSourcesListModel;
         }
 
         public static void ExportModel(string accessToken, string filePath, string dataSourceSlug, string modelName)
@@ -67,8 +65,8 @@ namespace galreRia.Civil3D.GalreRiaApi
                 // The source type follows the data type: solids are sent as NativeBim, anything
                 // else as NativeGis.
                 form.Add(State.Session.SelectedType == Type.Solids
-                    ? new StringContent(((int) GalreRiaApi.Models.DataSourceType.NativeBim).ToString())
-                    : new StringContent(((int) GalreRiaApi.Models.DataSourceType.NativeGis).ToString()), name: "dataSourceType");
+                    ? new StringContent(((int)DataSourceType.NativeBim).ToString())
+                    : new StringContent(((int)DataSourceType.NativeGis).ToString()), name: "dataSourceType");
 
                 var scope = State.Session.SelectedEntityScope;
                 form.Add(new StringContent(((int)scope).ToString()), name: "scope");

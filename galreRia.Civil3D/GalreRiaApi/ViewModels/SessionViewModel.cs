@@ -343,7 +343,7 @@ namespace galreRia.Civil3D.GalreRiaApi.ViewModels
             }
         }
 
-        #region INotifyProperyChanged implementation
+        #region INotifyPropertyChanged implementation
 
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
@@ -371,7 +371,7 @@ namespace galreRia.Civil3D.GalreRiaApi.ViewModels
                 return;
             }
 
-            // Just to be sure, pick frist team by default
+            // Just to be sure, pick first team by default
             SelectedTeam = User.IsTeam ? User.Teams[0] : null;
 
             IsCompany = !User.IsTeam;
