@@ -25,10 +25,9 @@ namespace galreRia.Navisworks
 
         private void ModelsOnCollectionChanged(object sender, EventArgs e)
         {
-            var session = State.Session;
             // The flag is false when no document is active, because a null ActiveSheetType never
             // equals Sheet3dView.
-            session.IsActiveView3D = Autodesk.Navisworks.Api.Application.ActiveDocument?.ActiveSheetType == SheetType.Sheet3dView;
+            State.Session.IsActiveView3D = Autodesk.Navisworks.Api.Application.ActiveDocument?.ActiveSheetType == SheetType.Sheet3dView;
         }
 
         public override void OnUnloading()
