@@ -145,9 +145,6 @@ namespace galreRia.Revit
                 FileVersion = (IFCVersion)23, FilterViewId = activeViewId
             };
 
-            // The IFC filter view is the ElementId passed in, here or in the initializer above.
-            ifcOptions.FilterViewId = activeViewId;
-
             var tempPath = Path.GetTempPath();
             // The timestamp prefix keeps repeated exports apart. For example,
             // "20240101120000_Tower.ifc" is made from Tower.rvt.
@@ -197,10 +194,8 @@ namespace galreRia.Revit
         {
             if (string.IsNullOrEmpty(dataSourceName)) return string.Empty;
 
-            var slug = Regex.Replace(dataSourceName.Replace("_", " ").Trim().Replace(" ", "-").ToLower(), @"[^a-z0-9-]",
+            return Regex.Replace(dataSourceName.Replace("_", " ").Trim().Replace(" ", "-").ToLower(), @"[^a-z0-9-]",
                 string.Empty);
-
-            return slug;
         }
     }
 }
